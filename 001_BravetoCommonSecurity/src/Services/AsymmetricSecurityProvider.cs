@@ -14,7 +14,7 @@ public class AsymmetricSecurityProvider : IAsymmetricSecurityProvider
     private const int NONCE_SIZE_BYTES = 12; // 96 bits
     private const int TAG_SIZE_BYTES = 16; // 128 bits
 
-    public (PublicKey PublicKey, PrivateKey PrivateKey) GenerateKeyPair()
+    public (PublicKey Public, PrivateKey Private) GenerateKeyPair()
     {
         using var ecdh = ECDiffieHellman.Create(ECCurve.NamedCurves.nistP256);
         var privateKey = new PrivateKey(ecdh.ExportPkcs8PrivateKey());

@@ -53,10 +53,6 @@ internal class MainService(
             if (passphraseBytes == null)
                 return ExecutionResult.Failure(["Cannot open store."]);
 
-            // The passphrase is cached before it is checked against the store, so a wrong password
-            // is also cached and reused by later runs until it expires.
-            await passphraseCache.SaveAsync(passphraseBytes).ConfigureAwait(false);
-
             // Ownership of passphraseBytes passes here; RunCommandAsync disposes it on every path.
             return await RunCommandAsync(args, identityFilename, contactFilename, isNewStore, passphraseBytes).ConfigureAwait(false);
         }
@@ -84,6 +80,9 @@ internal class MainService(
         try
         {
             (store, contacts) = await OpenStoresAsync(isNewStore, identityFilename, contactFilename, passphraseBytes).ConfigureAwait(false);
+            // The passphrase is cached only once the stores have opened with it, so a mistyped
+            // password is never reused by later runs.
+            await passphraseCache.SaveAsync(passphraseBytes).ConfigureAwait(false);
             string[] commandOutput = await ExecuteCommandAsync(args, store, contacts, identityFilename, contactFilename).ConfigureAwait(false);
             outputLines.AddRange(commandOutput);
         }
@@ -96,7 +95,10 @@ internal class MainService(
         finally
         {
             // Saving happens after failed commands too, so any changes made before an exception
-            // are persisted.
+            // are persisted; a password change has rewritten both files under the new password
+            // itself, so they are not saved again here with the old one.
+            if (args[0].ToLowerInvariant() == "password")
+                (store, contacts) = (null, null);
             if (store != null)
                 await store.SaveAsync().ConfigureAwait(false);
             if (contacts != null)
@@ -110,7 +112,7 @@ internal class MainService(
 
     private (string identityFilename, string contactFilename) BuildStorePaths()
     {
-        string appDataRoot = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        string appDataRoot = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
         // Both files live under the per-user application data folder, for example under
         // ApplicationData with "Braveto Software/Tessera/store.json".
         string storePath = fileSystem.Combine(appDataRoot, "Braveto Software", "Tessera");
