@@ -26,11 +26,13 @@ public class TesseraPasswordTests
     }
 
     [Fact]
-    public async Task PasswordChange_WithWrongCurrentPassword_ChangesNothing()
+    public async Task PasswordChange_WithWrongCurrentPasswordOrNoNewOne_ChangesNothing()
     {
         var app = await TesseraApp.SetUpAsync();
 
         Assert.Equal(WRONG_PASSPHRASE, (await app.LinesAsync(["password", "change"], [WRONG_PASSWORD]))[0]);
+        Assert.Equal("No new password was set. The password was not changed.",
+            (await app.LinesAsync(["password", "change"], [TesseraApp.PASSWORD, "weak", "weak", "weak"]))[0]);
 
         await app.ForgetCachedPasswordAsync();
         Assert.Equal(["tessera-echo"], await app.LinesAsync(["identity", "list"], [TesseraApp.PASSWORD]));
