@@ -39,6 +39,16 @@ public class TesseraPasswordTests
     }
 
     [Fact]
+    public async Task PasswordChange_AsFirstCommand_FailsButKeepsTheNewStore()
+    {
+        var app = new TesseraApp();
+        await app.RunAsync(["password", "change"], [TesseraApp.PASSWORD, TesseraApp.PASSWORD, TesseraApp.PASSWORD]);
+
+        Assert.Equal(["tessera-echo"], await app.LinesAsync(["identity", "list"]));
+        Assert.DoesNotContain("Create password", app.Transcript);
+    }
+
+    [Fact]
     public async Task MistypedPassword_IsNotCached_SoTheNextRunAsksAgain()
     {
         var app = await TesseraApp.SetUpAsync();

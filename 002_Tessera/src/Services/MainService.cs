@@ -84,6 +84,10 @@ internal class MainService(
             // password is never reused by later runs.
             await passphraseCache.SaveAsync(passphraseBytes).ConfigureAwait(false);
             string[] commandOutput = await ExecuteCommandAsync(args, store, contacts, identityFilename, contactFilename).ConfigureAwait(false);
+            // A password change that succeeded has rewritten both files under the new password
+            // itself, so they are not saved again below with the old one.
+            if (args[0].ToLowerInvariant() == "password")
+                (store, contacts) = (null, null);
             outputLines.AddRange(commandOutput);
         }
         catch (Exception exception)
@@ -95,10 +99,7 @@ internal class MainService(
         finally
         {
             // Saving happens after failed commands too, so any changes made before an exception
-            // are persisted; a password change has rewritten both files under the new password
-            // itself, so they are not saved again here with the old one.
-            if (args[0].ToLowerInvariant() == "password")
-                (store, contacts) = (null, null);
+            // are persisted.
             if (store != null)
                 await store.SaveAsync().ConfigureAwait(false);
             if (contacts != null)
