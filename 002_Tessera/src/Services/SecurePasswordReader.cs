@@ -93,18 +93,19 @@ internal class SecurePasswordReader : IPasswordReader
         {
             // Only the first entry is validated; the confirmation just has to match it.
             var firstValidationResult = firstPassword.UseValue(PasswordValidator.Validate);
-            if (!firstValidationResult.IsValid) { errorMessage = firstValidationResult.ErrorMessage; return null; }
+            if (!firstValidationResult.IsValid) { errorMessage = firstValidationResult.ErrorMessage; firstPassword.Dispose(); return null; }
 
             var secondPassword = ReadPassword(confirmPrompt);
             try
             {
-                if (secondPassword == null) { errorMessage = "Password confirmation was cancelled."; return null; }
+                if (secondPassword == null) { errorMessage = "Password confirmation was cancelled."; firstPassword.Dispose(); return null; }
                 // On success, firstPassword is returned and its ownership passes to the caller, so
                 // it is not disposed here.
                 if (firstPassword.Equals(secondPassword))
                     return firstPassword;
 
                 errorMessage = "Passwords do not match.";
+                firstPassword.Dispose();
                 return null;
             }
             finally
