@@ -62,7 +62,7 @@ public class SecurityProvider : ISecurityProvider
             return [];
         }
 
-        var (passwordSalt, initVector, cipherText) = Split1(buffer);
+        var (passwordSalt, initVector, cipherText) = SplitEncrypted(buffer);
 
         var key = GetKey(password, passwordSalt);
 
@@ -115,7 +115,7 @@ public class SecurityProvider : ISecurityProvider
         Debug.Assert(message.Length != 0);
         Debug.Assert(signature.Length != 0);
 
-        var (passwordSalt, messageHash) = Split2(signature);
+        var (passwordSalt, messageHash) = SplitSignature(signature);
         var dataKey = GetKey(key, passwordSalt);
 
         using var hmac = new HMACSHA256(dataKey);
@@ -171,7 +171,7 @@ public class SecurityProvider : ISecurityProvider
     }
 
     // Returns passwordSalt, initVector, blob
-    private static (byte[] passwordSalt, byte[] initVector, byte[] blob) Split1(byte[] buffer)
+    private static (byte[] passwordSalt, byte[] initVector, byte[] blob) SplitEncrypted(byte[] buffer)
     {
         var passwordSalt = buffer.Take(SALT_BYTE_SIZE).ToArray();
         var initVector = buffer.Skip(SALT_BYTE_SIZE).Take(BLOCK_BYTE_SIZE).ToArray();
@@ -181,7 +181,7 @@ public class SecurityProvider : ISecurityProvider
     }
 
     // Returns passwordSalt, messageHash
-    private static (byte[] passwordSalt, byte[] messageHash) Split2(byte[] buffer)
+    private static (byte[] passwordSalt, byte[] messageHash) SplitSignature(byte[] buffer)
     {
         var passwordSalt = buffer.Take(SALT_BYTE_SIZE).ToArray();
         var messageHash = buffer.Skip(SALT_BYTE_SIZE).ToArray();
