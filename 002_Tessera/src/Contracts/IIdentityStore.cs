@@ -3,7 +3,7 @@ using Tessera.Models;
 namespace Tessera.Contracts;
 
 /// <summary>
-/// Abstraction over the .pgpass identity file for testability.
+/// Abstraction over the identity store file for testability.
 /// </summary>
 public interface IIdentityStore
 {

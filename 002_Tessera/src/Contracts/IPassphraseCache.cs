@@ -1,18 +1,18 @@
 namespace Tessera.Contracts;
 
 /// <summary>
-/// Abstraction over the daemon-backed passphrase cache for testability.
+/// Abstraction over the file-backed passphrase cache for testability.
 /// </summary>
 public interface IPassphraseCache
 {
     /// <summary>
-    /// Sends a <c>Cache</c> request to the daemon. Silently ignores failures.
+    /// Writes the passphrase to the cache.
     /// </summary>
     /// <param name="passphraseBytes">The raw passphrase bytes to cache.</param>
     Task SaveAsync(Models.SecureBytes passphraseBytes);
 
     /// <summary>
-    /// Sends a <c>Get</c> request to the daemon and returns the cached passphrase.
+    /// Reads and returns the cached passphrase.
     /// </summary>
     /// <returns>
     /// The cached passphrase as <see cref="Models.SecureBytes"/>,
@@ -21,7 +21,7 @@ public interface IPassphraseCache
     Task<Models.SecureBytes?> LoadAsync();
 
     /// <summary>
-    /// Sends an <c>Invalidate</c> request to the daemon.
+    /// Deletes the cached passphrase.
     /// </summary>
     Task InvalidateAsync();
 }

@@ -18,8 +18,8 @@ internal interface ISecureStoreFactory
 
 /// <summary>
 /// Indirection over a single password-protected blob file that round-trips an
-/// arbitrary byte payload. Hides the SC.pm binary layout from
-/// <c>Agent</c> so the agent only deals with plaintext bytes.
+/// arbitrary byte payload. Hides the store file's JSON layout from
+/// the identity and contact stores so they only deal with plaintext bytes.
 /// </summary>
 internal interface ISecureStore
 {

@@ -37,7 +37,7 @@ internal class PassphraseCache : IPassphraseCache
     /// </summary>
     public async Task SaveAsync(SecureBytes passphraseBytes)
     {
-        // NB: passphraseBytes is guaranteed non-null at the call site (RunAsync) -- no defensive null check needed here.
+        // NB: passphraseBytes is guaranteed non-null at the call site (RunCommandAsync) -- no defensive null check needed here.
         byte[] encryptedBytes = passphraseBytes.UseValue(value => ProtectedData.Protect(value, optionalEntropy: null, DataProtectionScope.CurrentUser));
         await fs.WriteAllBytesAsync(cacheFilePath, encryptedBytes).ConfigureAwait(false);
 
