@@ -1,4 +1,4 @@
-using BravetoSecurity = Braveto.Common.Security;
+using Braveto.Common.Security.Contracts;
 using Braveto.Common.Security.Services;
 using Tessera.Contracts;
 using Tessera.Services;
@@ -13,8 +13,7 @@ public class Program
         var fs = new WinFS();
         IPasswordReader pwReader = new SecurePasswordReader(console);
         IPassphraseCache cache = new PassphraseCache(fs);
-        BravetoSecurity.Contracts.IAsymmetricSecurityProvider securityProvider =
-            new AsymmetricSecurityProvider();
+        IAsymmetricSecurityProvider securityProvider = new AsymmetricSecurityProvider();
         var service = new MainService(fs, pwReader, cache, securityProvider, console);
 
         ExecutionResult result = await service.RunAsync(args);

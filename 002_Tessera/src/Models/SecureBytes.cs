@@ -24,7 +24,7 @@ public sealed class SecureBytes : IDisposable
         var gcHandle = GCHandle.Alloc(value, GCHandleType.Pinned);
         try
         {
-            int bytesEncoded = Encoding.UTF8.GetBytes(value, secureValue);
+            Encoding.UTF8.GetBytes(value, secureValue);
         }
         finally
         {

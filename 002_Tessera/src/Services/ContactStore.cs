@@ -65,7 +65,7 @@ internal class ContactStore : IContactStore
     }
 
     private static ContactInfo ToContactInfo(StoredContact s) =>
-        new((Identity)s.Name, new PublicKey(Convert.FromBase64String(s.PublicKey)));
+        new(s.Name, new PublicKey(Convert.FromBase64String(s.PublicKey)));
 
     private static StoredContact ToStoredContact(ContactInfo c) =>
         new(c.Identity.Name, Convert.ToBase64String(c.PublicKey.Value));

@@ -46,7 +46,7 @@ internal class IdentityStore : IIdentityStore
     }
 
     private static OwnIdentity ToOwnIdentity(StoredIdentity s) =>
-        new(new ContactInfo((Identity)s.Name, new(Convert.FromBase64String(s.PublicKey))),
+        new(new ContactInfo(s.Name, new(Convert.FromBase64String(s.PublicKey))),
             new(Convert.FromBase64String(s.PrivateKey)));
 
     private static StoredIdentity ToStoredIdentity(OwnIdentity o) =>

@@ -157,10 +157,10 @@ internal class MainService(
     private void AddEchoUser(IIdentityStore identityStore, IContactStore contactStore)
     {
         (PublicKey publicKey, PrivateKey privateKey) = securityProvider.GenerateKeyPair();
-        OwnIdentity echoIdentity = new(new ContactInfo((Identity) ECHO_USERNAME, publicKey), privateKey);
+        OwnIdentity echoIdentity = new(new ContactInfo(ECHO_USERNAME, publicKey), privateKey);
         identityStore.Add(echoIdentity);
 
-        ContactInfo echoContact = new((Identity) ECHO_USERNAME, publicKey);
+        ContactInfo echoContact = new(ECHO_USERNAME, publicKey);
         contactStore.Add(echoContact);
     }
 

@@ -59,11 +59,11 @@ internal class SecureStore : ISecureStore
         {
 
             var raw = Convert.FromBase64String(file.Payload);
-            // Payload layout is nonce (12 bytes), tag (16 bytes), then ciphertext; offset 28 is
-            // NONCE_SIZE + TAG_SIZE and must match SaveAsync.
+            // Payload layout is nonce (12 bytes), tag (16 bytes), then ciphertext, and must match
+            // SaveAsync.
             byte[] nonce = raw[..NONCE_SIZE];
-            byte[] tag = raw[NONCE_SIZE..28];
-            byte[] ciphertext = raw[28..];
+            byte[] tag = raw[NONCE_SIZE..(NONCE_SIZE + TAG_SIZE)];
+            byte[] ciphertext = raw[(NONCE_SIZE + TAG_SIZE)..];
             byte[] plaintext = new byte[ciphertext.Length];
             using var aes = new AesGcm(key, TAG_SIZE);
 

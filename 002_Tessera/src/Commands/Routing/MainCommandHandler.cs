@@ -2,8 +2,6 @@ using Braveto.Common.Security.Contracts;
 using Tessera.Commands.Password;
 using Tessera.Contracts;
 using Tessera.Services;
-using IFileSystem = Tessera.Contracts.IFileSystem;
-using TextReader = System.IO.TextReader;
 
 namespace Tessera.Commands.Routing;
 

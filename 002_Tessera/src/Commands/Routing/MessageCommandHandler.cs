@@ -1,7 +1,6 @@
 using Braveto.Common.Security.Contracts;
 using Tessera.Commands.Message;
 using Tessera.Contracts;
-using TextReader = System.IO.TextReader;
 
 namespace Tessera.Commands.Routing;
 

@@ -1,7 +1,6 @@
 using Tessera.Commands.Password;
 using Tessera.Contracts;
 using Tessera.Services;
-using IFileSystem = Tessera.Contracts.IFileSystem;
 
 namespace Tessera.Commands.Routing;
 
