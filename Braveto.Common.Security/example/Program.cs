@@ -1,4 +1,4 @@
-// A short example of the library: dotnet run --project 001_BravetoCommonSecurity/example -- <password> <text>
+// A short example of the library: dotnet run --project Braveto.Common.Security/example -- <password> <text>
 using System.Text;
 using Braveto.Common.Security.Services;
 
